@@ -261,8 +261,8 @@ namespace check_areca
             try
             {
 
-                if ((!path.EndsWith(@"\cli.exe")))
-                    path = path + @"\cli.exe";
+                if ((!path.EndsWith(Path.DirectorySeparatorChar + "cli.exe")))
+                    path = Path.Combine(path, "cli.exe");
                 if ((!File.Exists(path)))
                     ExitToNagios(UNKNOWN, "UNKNOWN: File not found (" + path + ")");
 
