@@ -245,7 +245,9 @@ namespace check_areca
                     outp += string.Format("Phy. Disk: #{0}: Enc: {1} - Slot: {2} - ModelName: {3} - Capacity: {4} - Usage: {5} +++ ", pd.Index, pd.Enc, pd.Slot, pd.ModelName, pd.Capacity, pd.Usage);
                 }
 
-                ExitToNagios(ReturnCode, outp.Substring(0, outp.Length - 4));
+                if (outp.Length == 0)
+                    ExitToNagios(UNKNOWN, "UNKNOWN: No status found in the output of cli.exe");
+                ExitToNagios(ReturnCode, outp.Substring(0, outp.Length - 5));
 
             }
             catch (Exception ex)
